@@ -42,7 +42,7 @@ test('no browser fails --test with 1', () => {
 });
 
 test('a failed check answers 3', () => {
- const r = run({ [chrome]: '#!/bin/sh\nexit 5\n' }, ['--test']);
+ const r = run({ [chrome]: '#!/bin/sh\necho png > RikkaGame/Test.png\nexit 5\n' }, ['--test']);
  assert.strictEqual(r.status, 3);
  assert.strictEqual(r.read('RikkaGame/code.txt').toString(), '5');
  assert.strictEqual(run({ [chrome]: '#!/bin/sh\n', 'RikkaGame/Test.png': 'old' }, ['--test']).status, 3);
