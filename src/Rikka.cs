@@ -62,7 +62,7 @@ static class Rikka {
    DateTime t = DateTime.UtcNow;
    using (var p = Process.Start(start)) {
     if (test) {
-     if (!p.WaitForExit(30000)) return 2;
+     if (!p.WaitForExit(30000)) { p.Kill(); return 2; }
      File.WriteAllText(Path.Combine(work, "code.txt"), p.ExitCode.ToString());
      var info = new FileInfo(png);
      // The test passes only if the browser exited with 0 and the screenshot exists, is non-empty
